@@ -6,7 +6,7 @@ if ! command -v mariadbd >/dev/null || ! command -v mariadb-install-db >/dev/nul
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server
 fi
-port=${MAMA_TEST_PORT:-3307}
+port=3307
 data=$(mktemp -d)
 mariadb-install-db --no-defaults --user=root --datadir="$data" --skip-test-db >/dev/null
 mariadbd --no-defaults --user=root --datadir="$data" --socket="$data/sock" --pid-file="$data/pid" \
