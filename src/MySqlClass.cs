@@ -82,7 +82,14 @@ namespace mama
         {
             MySqlDataAdapter adapter = Get_Adapter(SQL, ConnStr);
             DataTable table = new DataTable(Table_name);
-            adapter.Fill(table);
+            try
+            {
+                adapter.Fill(table);
+            }
+            finally
+            {
+                Close_Conn(adapter.SelectCommand.Connection);
+            }
             return table;
         }
         /// <summary>
@@ -117,8 +124,10 @@ namespace mama
             {
                 // Every failure is rethrown as a plain Exception whose message is the SQL text,
                 // and the original exception is not attached.
+                Close_Conn(conn);
                 throw new Exception(SQL);
             }
+            Close_Conn(conn);
             return s;
         }
         /// <summary>
@@ -148,8 +157,10 @@ namespace mama
             }
             catch (Exception e)
             {
+                Close_Conn(adapter.SelectCommand.Connection);
                 throw e;
             }
+            Close_Conn(adapter.SelectCommand.Connection);
             return Ds;
 
         }
@@ -169,8 +180,10 @@ namespace mama
             }
             catch (Exception e)
             {
+                Close_Conn(adapter.SelectCommand.Connection);
                 throw e;
             }
+            Close_Conn(adapter.SelectCommand.Connection);
             return Ds;
 
         }
@@ -181,8 +194,8 @@ namespace mama
         /// <returns>DataSet</returns>
         public static DataSet Get_DataSet(string SQL, string ConnStr, DataSet Ds, int StartIndex, int PageSize, string tablename)
         {
-            // This connection is the one closed at the end. The adapter runs on the separate
-            // connection that Get_Adapter opens.
+            // The adapter runs on the separate connection that Get_Adapter opens; both are closed
+            // at the end.
             MySqlConnection conn = Open_Conn(ConnStr);
             MySqlDataAdapter adapter = Get_Adapter(SQL, ConnStr);//适配器
             try
@@ -194,9 +207,12 @@ namespace mama
             }
             catch (Exception e)
             {
+                Close_Conn(conn);
+                Close_Conn(adapter.SelectCommand.Connection);
                 throw e;
             }
             Close_Conn(conn);
+            Close_Conn(adapter.SelectCommand.Connection);
             return Ds;
         }
     }

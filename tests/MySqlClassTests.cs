@@ -12,7 +12,9 @@ namespace mama.Tests
     public class MySqlClassTests
     {
         static readonly string Conn = Environment.GetEnvironmentVariable("MAMA_TEST_CONNSTR");
+        static readonly string SmallPool = Conn + ";Maximum Pool Size=2;Connection Timeout=2";
         const string AllPeople = "SELECT id, name FROM people ORDER BY id";
+        const string Missing = "SELECT * FROM no_such_table";
 
         public MySqlClassTests()
         {
@@ -27,6 +29,16 @@ namespace mama.Tests
                 cmd.ExecuteNonQuery();
             }
             MySqlClass.Close_Conn(conn);
+        }
+
+        /// <summary>
+        /// Runs a job's failing call, then its working call, three times each on a pool of two connections:
+        /// a connection that the job leaves open makes a later call time out.
+        /// </summary>
+        static void ThreeTimesEach(Action fails, Action works)
+        {
+            for (int i = 0; i < 3; i++) Assert.ThrowsAny<Exception>(fails);
+            for (int i = 0; i < 3; i++) works();
         }
 
         [Fact]
@@ -56,6 +68,8 @@ namespace mama.Tests
             Assert.Equal("", MySqlClass.Get_Reader("SELECT name FROM people WHERE id > 5", Conn, "name"));
             Exception e = Assert.Throws<Exception>(() => MySqlClass.Get_Reader(AllPeople, Conn, "no_such_field"));
             Assert.Equal(AllPeople, e.Message);
+            ThreeTimesEach(() => MySqlClass.Get_Reader(AllPeople, SmallPool, "no_such_field"),
+                () => Assert.Equal("p1", MySqlClass.Get_Reader(AllPeople, SmallPool, "name")));
         }
 
         [Fact]
@@ -64,6 +78,8 @@ namespace mama.Tests
             DataTable table = MySqlClass.Get_DataTable(AllPeople, Conn, "people");
             Assert.Equal("people", table.TableName);
             Assert.Equal(new[] { "p1", "p2", "p3", "p4", "p5" }, table.Rows.Cast<DataRow>().Select(r => (string)r["name"]));
+            ThreeTimesEach(() => MySqlClass.Get_DataTable(Missing, SmallPool, "people"),
+                () => Assert.Equal(5, MySqlClass.Get_DataTable(AllPeople, SmallPool, "people").Rows.Count));
         }
 
         [Fact]
@@ -79,6 +95,11 @@ namespace mama.Tests
             MySqlClass.Get_DataSet(AllPeople, Conn, ds, 1, 3, "page");
             DataTable page = ds.Tables["page"];
             Assert.Equal(new[] { 2, 3, 4 }, page.Rows.Cast<DataRow>().Select(r => (int)r["id"]));
+            ThreeTimesEach(() => MySqlClass.Get_DataSet(Missing, SmallPool, ds), () => MySqlClass.Get_DataSet(AllPeople, SmallPool, ds));
+            ThreeTimesEach(() => MySqlClass.Get_DataSet(Missing, SmallPool, ds, "named"),
+                () => MySqlClass.Get_DataSet(AllPeople, SmallPool, ds, "named"));
+            ThreeTimesEach(() => MySqlClass.Get_DataSet(Missing, SmallPool, ds, 1, 3, "page"),
+                () => MySqlClass.Get_DataSet(AllPeople, SmallPool, ds, 1, 3, "page"));
         }
     }
 }
