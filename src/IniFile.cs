@@ -52,17 +52,17 @@ namespace mama
             // The buffer size is counted in characters: 32767 chars at sizeof(char) = 2 bytes each
             // is 65534 bytes.
             IntPtr pReturnedString = Marshal.AllocCoTaskMem((int)MAX_BUFFER * sizeof(char));//返回的指针           
-            uint bytesReturned = GetPrivateProfileSection(section, pReturnedString, MAX_BUFFER, Path);//返回字符长度
+            uint charsReturned = GetPrivateProfileSection(section, pReturnedString, MAX_BUFFER, Path);//返回字符长度
 
             //解析
-            if (!(bytesReturned == MAX_BUFFER - 2) || (bytesReturned == 0))
+            if (!(charsReturned == MAX_BUFFER - 2) || (charsReturned == 0))
             {
-                string returnedString = Marshal.PtrToStringAuto(pReturnedString, (int)bytesReturned);     
+                string returnedString = Marshal.PtrToStringAuto(pReturnedString, (int)charsReturned);     
 
                 // The section arrives as null-separated "key=value" entries ending in a double
                 // null. Removing empty entries drops the trailing terminators, so each element is
                 // a whole "key=value" line.
-                keyArray = returnedString.ToString().Split(new char[1] { '\0' }, StringSplitOptions.RemoveEmptyEntries);  //分割
+                keyArray = returnedString.Split(new char[1] { '\0' }, StringSplitOptions.RemoveEmptyEntries);  //分割
             }
             // The buffer is freed on every path that returns normally.
             Marshal.FreeCoTaskMem(pReturnedString);  //内存释放
