@@ -70,8 +70,7 @@ namespace mama
         /// <returns>MySqlCommand</returns>
         public static MySqlCommand Create_Cmd(string SQL, MySqlConnection Conn)
         {
-            MySqlCommand cmd = new MySqlCommand(SQL, Conn);
-            return cmd;
+            return new MySqlCommand(SQL, Conn);
         }
         /// <summary>
         /// 执行返回DataTable 
@@ -138,8 +137,7 @@ namespace mama
         public static MySqlDataAdapter Get_Adapter(string SQL, string ConnStr)
         {
             MySqlConnection conn = Open_Conn(ConnStr);//初始化连接
-            MySqlDataAdapter adapter = new MySqlDataAdapter(SQL, conn);//创建适配器
-            return adapter;
+            return new MySqlDataAdapter(SQL, conn);//创建适配器
         }
         /// <summary>
         /// 执行返回DataSet
